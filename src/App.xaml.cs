@@ -1,0 +1,46 @@
+using System;
+using System.Diagnostics;
+using System.Windows;
+using MA.Misc;
+
+namespace MA
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+        protected override void OnStartup(StartupEventArgs e)
+
+        {
+
+            Process pProcess = Process.GetCurrentProcess();
+            // A count above one means another process with this executable's name is already
+            // running.
+            if (Process.GetProcessesByName(pProcess.ProcessName).Length > 1)
+            {
+                Process.GetProcessesByName(pProcess.ProcessName)[0].Kill();
+                MessageBox.Show("Application is already running.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                Application.Current.Shutdown();
+            }
+            base.OnStartup(e);
+
+            ErrorManager.CleanLog();
+           
+           
+            base.OnStartup(e);
+        }
+
+        /// <summary>
+        /// This handles exceptions thrown on the UI thread.
+        /// </summary>
+        private void Application_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
+        {
+
+            ErrorManager EM = new ErrorManager(2, e.Exception.StackTrace, e.Exception.Message);
+            // Marking the exception handled keeps the program running after the error has been
+            // logged.
+            e.Handled = true;
+        }
+    }
+}
