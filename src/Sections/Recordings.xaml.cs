@@ -9,9 +9,7 @@ using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Windows.Forms;
 using MA.Misc;
-using MA.Misc.Settings;
 using MA.Media;
-using MA.Misc.POCO;
 
 namespace MA.Sections
 {

@@ -211,12 +211,12 @@ namespace MA.Sections
             SymetrixSendString("PUE 0118 0188");
             // The connection check runs every 8 s and the meter request every 5 s, so at least one
             // meter reply normally lands inside each check window.
-            Timer conection = new Timer();
+            System.Timers.Timer conection = new System.Timers.Timer();
             conection.Elapsed += new ElapsedEventHandler(SymetrixCheckCon);
             conection.Interval = 8000;
             conection.Start();
 
-            Timer meter = new Timer();
+            System.Timers.Timer meter = new System.Timers.Timer();
             meter.Elapsed += new ElapsedEventHandler(SymetrixRequestMeters);
             meter.Interval = 5000;
             meter.Start();
@@ -544,13 +544,13 @@ namespace MA.Sections
         {
             // Stored for both the socket setup and the Ping button.
             device_ip = ip;
-            Timer meter = new Timer();
+            System.Timers.Timer meter = new System.Timers.Timer();
             meter.Elapsed += new ElapsedEventHandler(BehringerRequestMeters);
             meter.Interval = 4000;
             meter.Start();
             // Meters are requested every 4 s and the link is checked every 5 s, so a healthy
             // device refreshes the flag at least once per check.
-            Timer connection = new Timer();
+            System.Timers.Timer connection = new System.Timers.Timer();
             connection.Elapsed += new ElapsedEventHandler(BehringerCheckCon);
             connection.Interval = 5000;
             connection.Start();
