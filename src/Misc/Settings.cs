@@ -237,7 +237,7 @@ namespace MA.Misc
                 Command.CommandText = "INSERT INTO General (Key, Value, Comment) VALUES ('VolControl', 'False', 'Enable external volume control')";
                 Command.ExecuteNonQuery();
 
-                Command.CommandText = "INSERT INTO General (Key, Value, Comment) VALUES ('VolProtocol', 'behringerXR', 'Procotol for the external volume control')";
+                Command.CommandText = "INSERT INTO General (Key, Value, Comment) VALUES ('VolProtocol', 'BehringerXR', 'Procotol for the external volume control')";
                 Command.ExecuteNonQuery();
 
                 Command.CommandText = "INSERT INTO General (Key, Value, Comment) VALUES ('VolIP', '192.168.1.253', 'IP from the DSP controller')";
@@ -328,12 +328,35 @@ namespace MA.Misc
         #endregion
 
 
+        /// <summary>
+        /// The shortcut starts MA.exe in its own folder, where External and RemoteControl\Html
+        /// are found. Where no shortcut can be made the error is logged and the caller goes on.
+        /// </summary>
         public static void CreateStartupShortcut()
         {
+            try
+            {
+                string exe = Assembly.GetExecutingAssembly().Location;
+                dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
+                dynamic shortcut = shell.CreateShortcut(StartupShortcutPath());
+                shortcut.TargetPath = exe;
+                shortcut.WorkingDirectory = Path.GetDirectoryName(exe);
+                shortcut.Save();
+            }
+            catch (Exception ex)
+            {
+                new ErrorManager(1, ex.StackTrace, ex.Message);
+            }
         }
 
         public static void DeleteStartupShortcut()
         {
+            File.Delete(StartupShortcutPath());
+        }
+
+        private static string StartupShortcutPath()
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Startup), AppName + ".lnk");
         }
 
         public bool AcceptAllCertifications(object sender, X509Certificate certification, X509Chain chain, SslPolicyErrors sslPolicyErrors)
@@ -567,10 +590,9 @@ namespace MA.Misc
         }
 
         /// <summary>
-        /// The folder removed is found from the main window's selected list index, not from id. The
-        /// index therefore has to line up with the order of GetCongregations. A failed delete is
-        /// reported to ErrorManager, and the row is still deleted. Returns 0 when a row was
-        /// deleted, 1 when id had none.
+        /// The folder removed is the recordings folder of the congregation with this id. A failed
+        /// delete is reported to ErrorManager, and the row is still deleted. Returns 0 when a row
+        /// was deleted, 1 when id had none.
         /// </summary>
         public int DeleteCongregation(string id)
         {
@@ -578,7 +600,7 @@ namespace MA.Misc
             {
                 // Directory.Delete without the recursive flag throws if the folder still holds
                 // files, which lands in the catch.
-                Directory.Delete(GetSetting("MediaLocation") + "\\MA\\Recordings\\" + GetCongregations()[MainWindow.GetMainWindowReference().CongregationList.SelectedIndex].Name.ToString());
+                Directory.Delete(GetSetting("MediaLocation") + "\\MA\\Recordings\\" + GetCongregations().First(congregation => congregation.Id == id).Name);
                 
             }
             catch (Exception ex)
