@@ -108,6 +108,7 @@ namespace MA.Sections
             up.IsEnabled = true;
             down.IsEnabled = true;
             Volume.GetVolumeReference().ChangeInFader(ChannelId, Current.ToString());
+            CurrentLevel.Content = CurrentVisible;
         }
 
         private void down_Click(object sender, RoutedEventArgs e)
