@@ -309,7 +309,7 @@ namespace MA
 									  CurrentSessionSettings.GetCongregations()[CongregationList.SelectedIndex].Name.ToString());
 
 			//init configuration for session export formmat
-			Misc.Settings.CurrentCongregationMEPSLanguage = CurrentSessionSettings.GetLanguageMEPSbyID(
+			Misc.Settings.CurrentCongregationMEPSLanguage = CurrentSessionSettings.GetLanguageMEPSbyName(
 			   CurrentSessionSettings.GetCongregations()[CongregationList.SelectedIndex].Language.ToString());
 
 			//check translation availability
@@ -493,6 +493,11 @@ namespace MA
 				(this.FindResource("show1") as Storyboard).Begin(this.SettingsBackground);
 				(this.FindResource("show1") as Storyboard).Begin(this.SettingsMenuContainer);
 			}
+		}
+
+		private void SettingsButton_Click(object sender, RoutedEventArgs e)
+		{
+			OpenSettings();
 		}
 
 		private void MenuVolumeBt_Click(object sender, RoutedEventArgs e)

@@ -251,7 +251,7 @@ namespace MA.Sections
 
         private void audiocrossbarsettings_Click(object sender, RoutedEventArgs e)
         {
-            switch (MediaRecorder.VideoCrossbarWindow(audioinputselector.SelectedItem.ToString()))
+            switch (MediaRecorder.AudioCrossbarWindow(audioinputselector.SelectedItem.ToString()))
             {
                 case 0: //Ok
                     // The crossbar dialog returns 0 only on success, and only then is the selected
