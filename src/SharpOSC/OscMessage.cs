@@ -64,11 +64,7 @@ namespace SharpOSC
 
         private static void WriteBigEndian(MemoryStream stream, byte[] value)
         {
-            if (BitConverter.IsLittleEndian)
-            {
-                Array.Reverse(value);
-            }
-            stream.Write(value, 0, value.Length);
+            stream.Write(SwapBigEndian(value), 0, value.Length);
         }
     }
 }

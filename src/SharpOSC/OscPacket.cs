@@ -69,6 +69,14 @@ namespace SharpOSC
             byte[] value = new byte[4];
             Array.Copy(data, index, value, 0, 4);
             index += 4;
+            return SwapBigEndian(value);
+        }
+
+        /// <summary>
+        /// OSC numbers are big-endian: swaps the bytes in place where this machine is not.
+        /// </summary>
+        protected static byte[] SwapBigEndian(byte[] value)
+        {
             if (BitConverter.IsLittleEndian)
             {
                 Array.Reverse(value);
