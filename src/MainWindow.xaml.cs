@@ -40,6 +40,15 @@ namespace MA
 			// this constructor has run.
 			MainWindowReference = this;
 
+			//Translate
+			CultureInfo myCurrentCulture = Thread.CurrentThread.CurrentCulture;
+			// The UI starts in the system language. StartSession merges the group's language
+			// later, and later dictionaries override earlier keys.
+			UpdateTranslationOnUI(
+				CurrentSessionSettings.GetTranslationFileByMeps(
+					CurrentSessionSettings.GetMepsBySystem(myCurrentCulture.TwoLetterISOLanguageName))
+				);
+
 			//check tablet     
 			if (Tablet.TabletDevices.Cast<TabletDevice>().Any(dev => dev.Type == TabletDeviceType.Touch))
 			{
@@ -128,15 +137,6 @@ namespace MA
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
-			//Translate
-			CultureInfo myCurrentCulture = Thread.CurrentThread.CurrentCulture;
-			// The UI starts in the system language. StartSession merges the group's language
-			// later, and later dictionaries override earlier keys.
-			UpdateTranslationOnUI(
-				CurrentSessionSettings.GetTranslationFileByMeps(
-					CurrentSessionSettings.GetMepsBySystem(myCurrentCulture.TwoLetterISOLanguageName))
-				);
-
 			CongregationList.ItemsSource = CurrentSessionSettings.GetCongregationNames();
 			//jump login
 			if (CurrentSessionSettings.GetCongregationNames().Count == 1)
@@ -565,8 +565,8 @@ namespace MA
         /// </summary>
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
-			SettingsBackground.Visibility = Visibility.Visible;
-			SettingsMenuContainer.Visibility = Visibility.Visible;
+			(this.FindResource("show1") as Storyboard).Begin(this.SettingsBackground);
+			(this.FindResource("show1") as Storyboard).Begin(this.SettingsMenuContainer);
 		}
 
 
