@@ -34,10 +34,19 @@ namespace MA.Tests
         }
 
         /// <summary>
+        /// MyHttpServer reads the password and the timer through the main window, which WPF
+        /// keeps from loading here: those calls are skipped and the password stays "".
+        /// </summary>
+        class NoMainWindow : SynchronizationContext
+        {
+            public override void Send(SendOrPostCallback d, object state) { }
+        }
+
+        /// <summary>
         /// Sends the request to an HttpProcessor on a loopback connection, as HttpServer.listen
         /// hands it one, and returns what the client reads back.
         /// </summary>
-        static string Exchange(string request)
+        static string Exchange(string request, HttpServer server = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -46,7 +55,7 @@ namespace MA.Tests
                 using (var client = new TcpClient())
                 {
                     client.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
-                    var processor = new HttpProcessor(listener.AcceptTcpClient(), new EchoServer());
+                    var processor = new HttpProcessor(listener.AcceptTcpClient(), server ?? new EchoServer());
                     var thread = new Thread(processor.process);
                     thread.Start();
 
@@ -90,6 +99,47 @@ namespace MA.Tests
 
             Assert.Equal("", Exchange("GET /fail.css HTTP/1.1\r\n\r\n"));
             Assert.Contains("no such page", File.ReadAllText(ErrorManagerTests.LogFile));
+        }
+
+        static MyHttpServer RemoteControlServer()
+        {
+            MA.RemoteControl.RemoteControl.uiContext = new NoMainWindow();
+            // The pages' files are looked up under RemoteControl/Html in the working folder.
+            Directory.SetCurrentDirectory(Path.GetDirectoryName(typeof(MyHttpServer).Assembly.Location));
+            MA.Misc.ErrorManager.CleanLog();
+            return new MyHttpServer(0);
+        }
+
+        [Fact]
+        public void ThePostedBodyIsEchoedAsText()
+        {
+            string response = Exchange("POST /test HTTP/1.1\r\nContent-Length: 18\r\n\r\n<b>bold</b> & more", RemoteControlServer());
+
+            Assert.Contains("postbody: <pre>&lt;b&gt;bold&lt;/b&gt; &amp; more</pre>", response);
+        }
+
+        [Fact]
+        public void AnApiRequestWithoutItsActionOrWithANameTwiceIsAnswered()
+        {
+            MyHttpServer server = RemoteControlServer();
+
+            Assert.Contains("Remote Control Password", Exchange("GET /api?password= HTTP/1.1\r\n\r\n", server));
+            Assert.Equal("HTTP/1.0 200 OK\r\nContent-Type: text/html\r\nConnection: close\r\n\r\n",
+                Exchange("GET /api?action=startassigmenttimer&password=&password=x HTTP/1.1\r\n\r\n", server));
+            Assert.Equal("", File.ReadAllText(ErrorManagerTests.LogFile));
+        }
+
+        [Fact]
+        public void APageFileOpenElsewhereIsStillServed()
+        {
+            MyHttpServer server = RemoteControlServer();
+
+            using (File.Open("RemoteControl/Html/login.css", FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                string response = Exchange("GET /login.css HTTP/1.1\r\n\r\n", server);
+
+                Assert.Equal("HTTP/1.0 200 OK\r\nContent-Type: text/css\r\nConnection: close\r\n\r\n" + File.ReadAllText("RemoteControl/Html/login.css"), response);
+            }
         }
     }
 }

@@ -66,15 +66,16 @@ namespace MA.RemoteControl
             string fullPath = Path.GetFullPath("RemoteControl/Html/" + url);
             if (!fullPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
                 throw new FileNotFoundException("File not found.", url);
-            return File.Open(fullPath, FileMode.Open);
+            return File.Open(fullPath, FileMode.Open, FileAccess.Read, FileShare.Read);
         }
 
-        static Dictionary<string, string> GetParams(string uri)
+        static ILookup<string, string> GetParams(string uri)
         {
-            // Example: [AnyPageUrl]?and=two&params=here
+            // Example: [AnyPageUrl]?and=two&params=here. A missing name has no value, and a
+            // repeated one has each of its values.
             return Regex.Matches(uri, "[\\?&](([^&=]+)=([^&=#]*))", RegexOptions.Compiled)
                   .Cast<Match>()
-                  .ToDictionary(m => Uri.UnescapeDataString(m.Groups[2].Value), m => Uri.UnescapeDataString(m.Groups[3].Value));
+                  .ToLookup(m => Uri.UnescapeDataString(m.Groups[2].Value), m => Uri.UnescapeDataString(m.Groups[3].Value));
         }
 
         public override void handleGETRequest(HttpProcessor p)
@@ -83,6 +84,8 @@ namespace MA.RemoteControl
 
             string AccessPassword = "";
             RemoteControl.uiContext.Send(x => AccessPassword = MainWindow.GetMainWindowReference().CurrentSessionSettings.GetSetting("RemoteControlPassword"), null);
+            // The pages put the password into links and api calls as a URL query value.
+            string EncodedPassword = Uri.EscapeDataString(AccessPassword);
 
 
             // Actions URL
@@ -144,9 +147,9 @@ namespace MA.RemoteControl
             //checking if action is called
             if (p.http_url.Contains("/api?"))
             {
-                if (GetParams(p.http_url)["action"] == "getclock")
+                if (GetParams(p.http_url)["action"].FirstOrDefault() == "getclock")
                 {
-                    if (GetParams(p.http_url)["password"] == AccessPassword)
+                    if (GetParams(p.http_url)["password"].FirstOrDefault() == AccessPassword)
                     {
                         p.writeSuccess("text/html");
                         RemoteControl.uiContext.Send(x =>
@@ -157,9 +160,9 @@ namespace MA.RemoteControl
                         isWebFileRequest = true;
                     }
                 }
-                if (GetParams(p.http_url)["action"] == "getassigment")
+                if (GetParams(p.http_url)["action"].FirstOrDefault() == "getassigment")
                 {
-                    if (GetParams(p.http_url)["password"] == AccessPassword)
+                    if (GetParams(p.http_url)["password"].FirstOrDefault() == AccessPassword)
                     {
                         p.writeSuccess("text/html");
                         RemoteControl.uiContext.Send(x => 
@@ -170,9 +173,9 @@ namespace MA.RemoteControl
                     }
                 }
 
-                if (GetParams(p.http_url)["action"] == "getassigmentcolorinverted")
+                if (GetParams(p.http_url)["action"].FirstOrDefault() == "getassigmentcolorinverted")
                 {
-                    if (GetParams(p.http_url)["password"] == AccessPassword)
+                    if (GetParams(p.http_url)["password"].FirstOrDefault() == AccessPassword)
                     {
                         p.writeSuccess("text/html");
                         RemoteControl.uiContext.Send(x =>
@@ -188,9 +191,9 @@ namespace MA.RemoteControl
                         isWebFileRequest = true;
                     }
                 }
-                if (GetParams(p.http_url)["action"] == "getassigmentcolor")
+                if (GetParams(p.http_url)["action"].FirstOrDefault() == "getassigmentcolor")
                 {
-                    if (GetParams(p.http_url)["password"] == AccessPassword)
+                    if (GetParams(p.http_url)["password"].FirstOrDefault() == AccessPassword)
                     {
                         p.writeSuccess("text/html");
                         RemoteControl.uiContext.Send(x =>
@@ -204,9 +207,9 @@ namespace MA.RemoteControl
                     }
                 }
 
-                if (GetParams(p.http_url)["action"] == "getflashcolor")
+                if (GetParams(p.http_url)["action"].FirstOrDefault() == "getflashcolor")
                 {
-                    if (GetParams(p.http_url)["password"] == AccessPassword)
+                    if (GetParams(p.http_url)["password"].FirstOrDefault() == AccessPassword)
                     {
                         p.writeSuccess("text/html");
                         RemoteControl.uiContext.Send(x =>
@@ -224,11 +227,11 @@ namespace MA.RemoteControl
                     }
                 }
 
-                if (GetParams(p.http_url)["action"] == "getassigmenttimes")
+                if (GetParams(p.http_url)["action"].FirstOrDefault() == "getassigmenttimes")
                 {
-                    if (GetParams(p.http_url)["format"] == "html")
+                    if (GetParams(p.http_url)["format"].FirstOrDefault() == "html")
                     {
-                        if (GetParams(p.http_url)["password"] == AccessPassword)
+                        if (GetParams(p.http_url)["password"].FirstOrDefault() == AccessPassword)
                         {
                             p.writeSuccess("text/html");
                             RemoteControl.uiContext.Send(x =>
@@ -240,9 +243,9 @@ namespace MA.RemoteControl
                         }
                     }
 
-                    if (GetParams(p.http_url)["format"] == "xml")
+                    if (GetParams(p.http_url)["format"].FirstOrDefault() == "xml")
                     {
-                        if (GetParams(p.http_url)["password"] == AccessPassword)
+                        if (GetParams(p.http_url)["password"].FirstOrDefault() == AccessPassword)
                         {
                             p.writeSuccess("text/html");
                             RemoteControl.uiContext.Send(x =>
@@ -258,22 +261,22 @@ namespace MA.RemoteControl
                     }
                 }
 
-                if (GetParams(p.http_url)["action"] == "setassigmenttime")
+                if (GetParams(p.http_url)["action"].FirstOrDefault() == "setassigmenttime")
                 {
-                    if (GetParams(p.http_url)["password"] == AccessPassword)
+                    if (GetParams(p.http_url)["password"].FirstOrDefault() == AccessPassword)
                     {
                         p.writeSuccess("text/html");
 
                         RemoteControl.uiContext.Send(x =>
                         {
-                            MainWindow.GetMainWindowReference().StageA.TimerContainer.ChangeTimeAPI(GetParams(p.http_url)["minutes"]);
+                            MainWindow.GetMainWindowReference().StageA.TimerContainer.ChangeTimeAPI(GetParams(p.http_url)["minutes"].FirstOrDefault());
                         }, null);
                         isWebFileRequest = true;
                     }
                 }
-                if (GetParams(p.http_url)["action"] == "startassigmenttimer")
+                if (GetParams(p.http_url)["action"].FirstOrDefault() == "startassigmenttimer")
                 {
-                    if (GetParams(p.http_url)["password"] == AccessPassword)
+                    if (GetParams(p.http_url)["password"].FirstOrDefault() == AccessPassword)
                     {
                         p.writeSuccess("text/html");
                         RemoteControl.uiContext.Send(x =>
@@ -287,9 +290,9 @@ namespace MA.RemoteControl
                     }
                 }
 
-                if (GetParams(p.http_url)["action"] == "stopassigmenttimer")
+                if (GetParams(p.http_url)["action"].FirstOrDefault() == "stopassigmenttimer")
                 {
-                    if (GetParams(p.http_url)["password"] == AccessPassword)
+                    if (GetParams(p.http_url)["password"].FirstOrDefault() == AccessPassword)
                     {
                         p.writeSuccess("text/html");
                         RemoteControl.uiContext.Send(x =>
@@ -308,7 +311,7 @@ namespace MA.RemoteControl
             }
 
             //http://localhost:1914/video
-            if (p.http_url.Equals("/video?password=" + AccessPassword))
+            if (p.http_url.StartsWith("/video?") && GetParams(p.http_url)["password"].FirstOrDefault() == AccessPassword)
             {
                 p.writeSuccess("text/html");
                 p.outputStream.WriteLine("<!DOCTYPE html>\n"
@@ -330,15 +333,15 @@ namespace MA.RemoteControl
                     + "        getclock();\n"
                     + "    }); \n"
                     + "    function getclock() {\n"
-                    + "        $('h1#clock').load('api?action=getclock&password=" + AccessPassword + "');\n"
+                    + "        $('h1#clock').load('api?action=getclock&password=" + EncodedPassword + "');\n"
                     + "        setTimeout(\"getclock()\",1000);\n"
                     + "    }\n"
                     + "    function getassigment() {\n"
-                    + "        $('h1#assigment').load('api?action=getassigment&password=" + AccessPassword + "');\n"
-                    + "        $.get('api?action=getassigmentcolorinverted&password=" + AccessPassword + "', function( my_var ) {\n"
+                    + "        $('h1#assigment').load('api?action=getassigment&password=" + EncodedPassword + "');\n"
+                    + "        $.get('api?action=getassigmentcolorinverted&password=" + EncodedPassword + "', function( my_var ) {\n"
                     + "           $('h1#assigment').css('color',my_var)\n"
                     + "        }, 'html');\n"
-                    + "        $.get('api?action=getflashcolor&password=" + AccessPassword + "', function( my_var ) {\n"
+                    + "        $.get('api?action=getflashcolor&password=" + EncodedPassword + "', function( my_var ) {\n"
                     + "            $('body').css('background-color',my_var)\n"
                     + "        }, 'html');\n"
                     + "        setTimeout(\"getassigment()\",500);\n"
@@ -383,7 +386,7 @@ namespace MA.RemoteControl
             }
 
             //http://localhost:1914/timer
-            if (p.http_url.Equals("/timer?password=" + AccessPassword))
+            if (p.http_url.StartsWith("/timer?") && GetParams(p.http_url)["password"].FirstOrDefault() == AccessPassword)
             {
                 p.writeSuccess("text/html");
                 p.outputStream.WriteLine("<!DOCTYPE html>"
@@ -402,18 +405,18 @@ namespace MA.RemoteControl
             + "<script type=\"text/javascript\">"
             + "   lastvalue=\"\" ;\n"
             + "   ticks=0 ;\n"
-            + "function changeminutes(){var time = document.getElementById(\"select\").options[document.getElementById(\"select\").selectedIndex].getAttribute('minutes') ;var dataString = \"minutes=\" + time + \"&action=setassigmenttime&password=" + AccessPassword + "\";$.ajax({type: \"GET\",url: \"api\",data: dataString,cache: false,success: function(html) {}});return false;}"
-            + "function start_timer(){changeminutes();document.getElementById(\"stop\").style.visibility = \"visible\";var time = document.getElementById(\"select\").options[document.getElementById(\"select\").selectedIndex].getAttribute('minutes') ;var dataString = \"time=\" + time + \"&action=startassigmenttimer&password=" + AccessPassword + "\";$.ajax({type: \"GET\",url: \"api\",data: dataString,cache: false,success: function(html) {}});return false;}"
-            + "function stop_timer(){document.getElementById(\"stop\").style.visibility = \"hidden\";var time = document.getElementById(\"select\").options[document.getElementById(\"select\").selectedIndex].getAttribute('minutes') ;var dataString = \"time=\" + time + \"&action=stopassigmenttimer&password=" + AccessPassword + "\";$.ajax({type: \"GET\",url: \"api\",data: dataString,cache: false,success: function(html) {}});return false;}"
+            + "function changeminutes(){var time = document.getElementById(\"select\").options[document.getElementById(\"select\").selectedIndex].getAttribute('minutes') ;var dataString = \"minutes=\" + time + \"&action=setassigmenttime&password=" + EncodedPassword + "\";$.ajax({type: \"GET\",url: \"api\",data: dataString,cache: false,success: function(html) {}});return false;}"
+            + "function start_timer(){changeminutes();document.getElementById(\"stop\").style.visibility = \"visible\";var time = document.getElementById(\"select\").options[document.getElementById(\"select\").selectedIndex].getAttribute('minutes') ;var dataString = \"time=\" + time + \"&action=startassigmenttimer&password=" + EncodedPassword + "\";$.ajax({type: \"GET\",url: \"api\",data: dataString,cache: false,success: function(html) {}});return false;}"
+            + "function stop_timer(){document.getElementById(\"stop\").style.visibility = \"hidden\";var time = document.getElementById(\"select\").options[document.getElementById(\"select\").selectedIndex].getAttribute('minutes') ;var dataString = \"time=\" + time + \"&action=stopassigmenttimer&password=" + EncodedPassword + "\";$.ajax({type: \"GET\",url: \"api\",data: dataString,cache: false,success: function(html) {}});return false;}"
             + "    $(function() {\n"
             + "        getassigment(); \n"
             + "    }); \n"
             + "    function getassigment() {\n"
-            + "        $('h1#assigment').load('api?action=getassigment&password=" + AccessPassword + "');\n"
-            + "        $.get('api?action=getassigmentcolor&password=" + AccessPassword + "', function( my_var ) {\n"
+            + "        $('h1#assigment').load('api?action=getassigment&password=" + EncodedPassword + "');\n"
+            + "        $.get('api?action=getassigmentcolor&password=" + EncodedPassword + "', function( my_var ) {\n"
             + "           $('h1#assigment').css('color',my_var)\n"
             + "        }, 'html');\n"
-            + "        if(document.getElementById(\"assigment\").value==\"00:00\"){document.getElementById(\"bell\").play();};\n"
+            + "        if(document.getElementById(\"assigment\").innerText==\"00:00\"){document.getElementById(\"bell\").play();};\n"
             + "       if (lastvalue != \"\" && lastvalue != \"00:00\")\n"
             + "       {\n"
             + "            if(document.getElementById(\"assigment\").innerText!=lastvalue){document.getElementById(\"stop\").style.visibility = \"visible\"; ticks = 1}else{ticks = ticks+1;if(ticks>8){document.getElementById(\"stop\").style.visibility = \"hidden\";} };\n"
@@ -474,7 +477,7 @@ namespace MA.RemoteControl
 
 
             //http://localhost:1914/menu
-            if (p.http_url.Equals("/menu?password=" + AccessPassword))
+            if (p.http_url.StartsWith("/menu?password=") && WebUtility.UrlDecode(p.http_url.Substring("/menu?password=".Length)) == AccessPassword)
             {
                 p.writeSuccess("text/html");
                 p.outputStream.WriteLine("<!DOCTYPE html>");
@@ -492,13 +495,13 @@ namespace MA.RemoteControl
                 p.outputStream.WriteLine("Remote Functions");
                 p.outputStream.WriteLine("</p>");
                 p.outputStream.WriteLine("<div id=\"box\" class=\"clearfix\">");
-                p.outputStream.WriteLine("<a id=\"box2\" href=\"video?password=" + AccessPassword + "\" class=\"clearfix\">");
+                p.outputStream.WriteLine("<a id=\"box2\" href=\"video?password=" + EncodedPassword + "\" class=\"clearfix\">");
                 p.outputStream.WriteLine("<img id=\"image1\" src=\"img/business116.png\" class=\"image\" />");
                 p.outputStream.WriteLine("<p id=\"text2\">");
                 p.outputStream.WriteLine("Video Monitor");
                 p.outputStream.WriteLine("</p>");
                 p.outputStream.WriteLine("</a>");
-                p.outputStream.WriteLine("<a id=\"box3\" href=\"timer?password=" + AccessPassword + "\" class=\"clearfix\">");
+                p.outputStream.WriteLine("<a id=\"box3\" href=\"timer?password=" + EncodedPassword + "\" class=\"clearfix\">");
                 p.outputStream.WriteLine("<img id=\"image2\" src=\"img/circularclock3.png\" class=\"image\" />");
                 p.outputStream.WriteLine("<p id=\"text3\">");
                 p.outputStream.WriteLine("Time Remote Control");
@@ -517,66 +520,72 @@ namespace MA.RemoteControl
             //http://localhost:1914/*.css
             if (p.http_url.Contains(".css"))
             {
-                FileStream fs = OpenWebFile(p.http_url);
-                p.writeSuccess("text/css");
-                p.outputStream.Flush();
-                fs.CopyTo(p.outputStream.BaseStream);
-                fs.Close();
+                using (FileStream fs = OpenWebFile(p.http_url))
+                {
+                    p.writeSuccess("text/css");
+                    p.outputStream.Flush();
+                    fs.CopyTo(p.outputStream.BaseStream);
+                }
                 p.outputStream.BaseStream.Flush();
                 isWebFileRequest = true;
             }
             //http://localhost:1914/*.js
             if (p.http_url.Contains(".js"))
             {
-                FileStream fs = OpenWebFile(p.http_url);
-                p.writeSuccess("application/javascript");
-                p.outputStream.Flush();
-                fs.CopyTo(p.outputStream.BaseStream);
-                fs.Close();
+                using (FileStream fs = OpenWebFile(p.http_url))
+                {
+                    p.writeSuccess("application/javascript");
+                    p.outputStream.Flush();
+                    fs.CopyTo(p.outputStream.BaseStream);
+                }
                 p.outputStream.BaseStream.Flush();
                 isWebFileRequest = true;
             }
             //http://localhost:1914/*.ico
             if (p.http_url.Contains(".ico"))
             {
-                FileStream fs = OpenWebFile(p.http_url);
-                p.writeSuccess("image/x-icon");
-                p.outputStream.Flush();
-                fs.CopyTo(p.outputStream.BaseStream);
-                fs.Close();
+                using (FileStream fs = OpenWebFile(p.http_url))
+                {
+                    p.writeSuccess("image/x-icon");
+                    p.outputStream.Flush();
+                    fs.CopyTo(p.outputStream.BaseStream);
+                }
                 p.outputStream.BaseStream.Flush();
                 isWebFileRequest = true;
             }
             //http://localhost:1914/*.png
             if (p.http_url.Contains(".png"))
             {
-                FileStream fs = OpenWebFile(p.http_url);
-                p.writeSuccess("image/png");
-                p.outputStream.Flush();
-                fs.CopyTo(p.outputStream.BaseStream);
-                fs.Close();
+                using (FileStream fs = OpenWebFile(p.http_url))
+                {
+                    p.writeSuccess("image/png");
+                    p.outputStream.Flush();
+                    fs.CopyTo(p.outputStream.BaseStream);
+                }
                 p.outputStream.BaseStream.Flush();
                 isWebFileRequest = true;
             }
             //http://localhost:1914/*.mp3
             if (p.http_url.Contains(".mp3"))
             {
-                FileStream fs = OpenWebFile(p.http_url);
-                p.writeSuccess("audio/mpeg");
-                p.outputStream.Flush();
-                fs.CopyTo(p.outputStream.BaseStream);
-                fs.Close();
+                using (FileStream fs = OpenWebFile(p.http_url))
+                {
+                    p.writeSuccess("audio/mpeg");
+                    p.outputStream.Flush();
+                    fs.CopyTo(p.outputStream.BaseStream);
+                }
                 p.outputStream.BaseStream.Flush();
                 isWebFileRequest = true;
             }
             //http://localhost:1914/*.ogg
             if (p.http_url.Contains(".ogg"))
             {
-                FileStream fs = OpenWebFile(p.http_url);
-                p.writeSuccess("audio/ogg");
-                p.outputStream.Flush();
-                fs.CopyTo(p.outputStream.BaseStream);
-                fs.Close();
+                using (FileStream fs = OpenWebFile(p.http_url))
+                {
+                    p.writeSuccess("audio/ogg");
+                    p.outputStream.Flush();
+                    fs.CopyTo(p.outputStream.BaseStream);
+                }
                 p.outputStream.BaseStream.Flush();
                 isWebFileRequest = true;
             }
@@ -620,7 +629,7 @@ namespace MA.RemoteControl
             p.writeSuccess("text/html");
             p.outputStream.WriteLine("<html><body><h1>test server</h1>");
             p.outputStream.WriteLine("<a href=/test>return</a><p>");
-            p.outputStream.WriteLine("postbody: <pre>{0}</pre>", data);
+            p.outputStream.WriteLine("postbody: <pre>{0}</pre>", WebUtility.HtmlEncode(data));
         }
     }
 
