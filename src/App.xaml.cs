@@ -19,16 +19,14 @@ namespace MA
             // running.
             if (Process.GetProcessesByName(pProcess.ProcessName).Length > 1)
             {
-                Process.GetProcessesByName(pProcess.ProcessName)[0].Kill();
                 MessageBox.Show("Application is already running.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 Application.Current.Shutdown();
+                // Only this start is refused; the running copy and its error log stay as they are.
+                return;
             }
             base.OnStartup(e);
 
             ErrorManager.CleanLog();
-           
-           
-            base.OnStartup(e);
         }
 
         /// <summary>

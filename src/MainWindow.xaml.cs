@@ -176,6 +176,7 @@ namespace MA
 			if (CurrentSessionSettings.GetSetting("AutoDeleteRecordings") == "True")
 			{
 				var itemsToKeep = Int32.Parse(CurrentSessionSettings.GetSetting("MonthsToDelete"));
+				Directory.CreateDirectory(CurrentSessionSettings.GetSetting("MediaLocation") + "\\MA\\Recordings\\");
 				// This searches every subfolder, so recordings of all groups are pruned, not just
 				// the one signed in.
 				string[] files1 = Directory.GetFiles(CurrentSessionSettings.GetSetting("MediaLocation") + "\\MA\\Recordings\\", "*.*", SearchOption.AllDirectories);
@@ -561,12 +562,11 @@ namespace MA
 		}
 
         /// <summary>
-        /// The context menu opens settings without asking for the admin password.
+        /// The context menu opens settings as the settings button does, behind the admin password.
         /// </summary>
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
-			(this.FindResource("show1") as Storyboard).Begin(this.SettingsBackground);
-			(this.FindResource("show1") as Storyboard).Begin(this.SettingsMenuContainer);
+			OpenSettings();
 		}
 
 
