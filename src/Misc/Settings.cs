@@ -547,7 +547,7 @@ namespace MA.Misc
         /// <summary>
         /// Returns 1 without inserting when the name already exists, and 0 after inserting. The
         /// language arrives as a display name and is stored as the Languages Id, or "0" if no name
-        /// matches. The connection is opened here but only closed on the insert path.
+        /// matches.
         /// </summary>
         public int InsertCongregation(string name, string language, string password)
         {
@@ -564,6 +564,7 @@ namespace MA.Misc
 
             if (result != null)
             {
+                Connection.Close();
                 return 1;
             }
             else
@@ -619,10 +620,12 @@ namespace MA.Misc
             {
                 c.CommandText = "DELETE FROM Congregations WHERE Id=@id";
                 c.ExecuteNonQuery();
+                Connection.Close();
                 return 0;
             }
             else
             {
+                Connection.Close();
                 return 1;
             }
 
@@ -711,6 +714,7 @@ namespace MA.Misc
             {
                 result = Reader["Id"].ToString();
             }
+            Connection.Close();
             return result;
         }
 
@@ -731,6 +735,7 @@ namespace MA.Misc
             {
                 result = Reader["Name"].ToString();
             }
+            Connection.Close();
             return result;
         }
 
@@ -752,6 +757,7 @@ namespace MA.Misc
             {
                 result = Reader["Meps"].ToString();
             }
+            Connection.Close();
             return result;
         }
 
@@ -780,6 +786,7 @@ namespace MA.Misc
             {
                 result = Reader["Meps"].ToString();
             }
+            Connection.Close();
             return result;
         }
 
@@ -797,6 +804,7 @@ namespace MA.Misc
             {
                 result = Reader["Meps"].ToString();
             }
+            Connection.Close();
             return result;
         }
 
@@ -817,6 +825,7 @@ namespace MA.Misc
             {
                 result = Reader["Culture"].ToString();
             }
+            Connection.Close();
             return result;
         }
 
@@ -837,6 +846,7 @@ namespace MA.Misc
             {
                 result = Reader["Id"].ToString();
             }
+            Connection.Close();
             return result;
         }
 
@@ -857,6 +867,7 @@ namespace MA.Misc
             {
                 result = Reader["Culture"].ToString();
             }
+            Connection.Close();
             return result;
         }
 
