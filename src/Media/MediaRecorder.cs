@@ -18,11 +18,11 @@ namespace MA.Media
     {
 
         /// <summary>
-        /// Filled by GetAudioInputs and never cleared, so every call appends the same names again.
+        /// Filled anew by each GetAudioInputs call.
         /// </summary>
         public static List<string> AudioInputDevices = new List<string>();
         /// <summary>
-        /// Filled by GetAudioInputsSimple; like AudioInputDevices, it grows on every call.
+        /// Filled anew by each GetAudioInputsSimple call.
         /// </summary>
         public static List<string> AudioInputDevices2 = new List<string>();
 
@@ -111,6 +111,7 @@ namespace MA.Media
             // Only lines after the "DirectShow audio devices" header are taken. The flag is set
             // after the checks, so the header line itself is never added.
             bool find = false;
+            AudioInputDevices.Clear();
             for (int i = 0; i < lines.Length; i++)
             {
                 // Keeps only "Alternative name" lines. GetAudioInputsSimple keeps the other quoted
@@ -127,6 +128,7 @@ namespace MA.Media
             }
 
             process.WaitForExit();
+            process.Close();
 
             return AudioInputDevices;
         }
@@ -158,6 +160,7 @@ namespace MA.Media
 
 
             bool find = false;
+            AudioInputDevices2.Clear();
             for (int i = 0; i < lines.Length; i++)
             {
                 // The inverse of the GetAudioInputs filter: any quoted line after the header that
@@ -174,6 +177,7 @@ namespace MA.Media
             }
 
             process.WaitForExit();
+            process.Close();
 
             return AudioInputDevices2;
         }
@@ -258,6 +262,7 @@ namespace MA.Media
                 }
             }
             process.WaitForExit();
+            process.Close();
             return 0;
         }
 
@@ -308,6 +313,7 @@ namespace MA.Media
                 }
             }
             process.WaitForExit();
+            process.Close();
             return 0;
         }
 
@@ -385,6 +391,7 @@ namespace MA.Media
                 }
             }
             process.WaitForExit();
+            process.Close();
             return 0;
         }
 
@@ -458,6 +465,7 @@ namespace MA.Media
                 }
             }
             process.WaitForExit();
+            process.Close();
             return 0;
         }
 
@@ -522,6 +530,7 @@ namespace MA.Media
                 }
             }
             , null);
+            process.Close();
             process = new Process();
 
             noerror = false;
@@ -539,10 +548,11 @@ namespace MA.Media
             process.StartInfo.RedirectStandardOutput = true;
             process.StartInfo.RedirectStandardError = true;
             process.StartInfo.RedirectStandardInput = true;
-            // Handlers must be attached before Start, and they only fire after BeginOutputReadLine
-            // and BeginErrorReadLine.
+            // Handlers must be attached before Start. The data handlers only fire after
+            // BeginOutputReadLine and BeginErrorReadLine.
             process.ErrorDataReceived += new DataReceivedEventHandler(processFfmpeg_OutData);
             process.OutputDataReceived += new DataReceivedEventHandler(processFfmpeg_OutData);
+            process.Exited += new EventHandler(Process_Exited);
             // Needed for the Exited event to be raised at all.
             process.EnableRaisingEvents = true;
 
@@ -571,10 +581,6 @@ namespace MA.Media
 
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
-
-
-            process.Exited += new EventHandler(Process_Exited);
-
         }
 
         /// <summary>
