@@ -38,6 +38,7 @@ namespace MA.Sections
         private ObservableCollection<BoolStringClass> FilesOnUSB { get; set; }                 
         public bool ContinueTimer = true;
         CancellationTokenSource ts = new CancellationTokenSource();
+        System.Timers.Timer ATimer;
 
         /// <summary>
         /// Performed everytime the section is loaded
@@ -47,10 +48,13 @@ namespace MA.Sections
             LoadRecordings();
 
             // System.Timers.Timer raises Elapsed on a thread-pool thread every 3 s. That is why
-            // ATimer_Elapsed wraps all of its work in uiContext.Send.
-            System.Timers.Timer ATimer = new System.Timers.Timer { Interval = 3000 };
-            ATimer.Elapsed += ATimer_Elapsed;
-            ATimer.Enabled = true;
+            // ATimer_Elapsed wraps all of its work in uiContext.Send. One timer serves every call.
+            if (ATimer == null)
+            {
+                ATimer = new System.Timers.Timer { Interval = 3000 };
+                ATimer.Elapsed += ATimer_Elapsed;
+                ATimer.Enabled = true;
+            }
         }
 
         /// <summary>
@@ -68,6 +72,8 @@ namespace MA.Sections
 
         public void LoadRecordings()
         {
+            // The reloaded list starts unchecked, and so does the selection.
+            SelectedFiles = new List<string>();
             CongregationRecordings = new ObservableCollection<BoolStringClass>();
             // The folder is MediaLocation + "\MA\Recordings\" + the name of the congregation
             // selected in CongregationList. CreateDirectory does nothing if the folder exists, and
@@ -257,8 +263,8 @@ namespace MA.Sections
             MainWindow.GetMainWindowReference().YesGeneralDialog.Click -= DeleteFiles;
             (this.FindResource("hide1") as System.Windows.Media.Animation.Storyboard).Begin(MainWindow.GetMainWindowReference().generalbackground);
             (this.FindResource("hide1") as System.Windows.Media.Animation.Storyboard).Begin(MainWindow.GetMainWindowReference().generalalert);
-            // Deletes the recordings listed in SelectedFiles when the dialog was confirmed. The
-            // list is refilled by the check handlers, not here.
+            // Deletes the recordings listed in SelectedFiles when the dialog was confirmed.
+            // LoadRecordings below empties the list.
             foreach (string file in SelectedFiles)
             {
                 File.Delete(file);
@@ -423,9 +429,17 @@ namespace MA.Sections
                 MainWindow.GetMainWindowReference().Alert((string)Resources["USBDeviceError1"], 0);
                 return;
             }
+            if (USBAvailableDevices.SelectedIndex < 0)
+            {
+                MainWindow.GetMainWindowReference().Alert((string)Resources["USBDeviceError5"], 0);
+                return;
+            }
 
-            // Copydialogbutton_Click cancels ts and hides the copy dialog.
+            // Copydialogbutton_Click cancels ts and hides the copy dialog. The button is shared,
+            // so the handler is attached once, and each copy gets a token of its own.
+            MainWindow.GetMainWindowReference().copydialogbutton.Click -= Copydialogbutton_Click;
             MainWindow.GetMainWindowReference().copydialogbutton.Click += Copydialogbutton_Click;
+            ts = new CancellationTokenSource();
 
             // Avaliable disks are in the same order as we find them in the list
             Task.Factory.StartNew(() => // Perform the copying in another thread
@@ -477,8 +491,8 @@ namespace MA.Sections
             string fileswitherror = "";
             // Each file is tried exactly once, because the inner loop always sets CopyItem to
             // false after one attempt. filesfinished counts attempts, whether they succeeded or
-            // failed.
-            while (filesfinished < filestotal)
+            // failed. Cancelling stops before the next file.
+            while (filesfinished < filestotal && !ts.IsCancellationRequested)
             {
                 // Try to copy file
                 CopyItem = true;
@@ -563,6 +577,7 @@ namespace MA.Sections
             }
 
             CurrentDeviceList.ItemsSource = FilesOnUSB;
+            ToDeleteUSB = new List<string>();
             CurrentUSBTitle.Content = AvailableDisks[USBAvailableDevices.SelectedIndex].Name;
             // Showing FileManagerHolder switches ATimer_Elapsed into its compare-only mode.
             FileManagerHolder.Visibility = Visibility.Visible;
