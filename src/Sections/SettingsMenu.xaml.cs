@@ -391,7 +391,7 @@ namespace MA.Sections
         private void ChangeMediaLocationBt_Click(object sender, RoutedEventArgs e)
         {
             // Menus are kept from hiding while the modal folder dialog and the move are in
-            // progress. The flag is set back after MoveFile returns.
+            // progress. The flag is set back once MoveFile returns or fails.
             MainWindow.GetMainWindowReference().AllowToHideMenus = false;
             var copydialog = new System.Windows.Forms.FolderBrowserDialog();
             copydialog.ShowDialog();
@@ -401,12 +401,24 @@ namespace MA.Sections
             {
                 MainWindow.GetMainWindowReference().copybackground.Visibility = Visibility.Visible;
                 MainWindow.GetMainWindowReference().copydialog.Visibility = Visibility.Visible;
-                // A new handler is attached each time a move starts and is never detached.
+                // The button is shared, so the handler is attached once.
+                MainWindow.GetMainWindowReference().copydialogbutton.Click -= Copydialogbutton_Click;
                 MainWindow.GetMainWindowReference().copydialogbutton.Click += Copydialogbutton_Click;
                 MainWindow.GetMainWindowReference().copydialogprogressbar.IsIndeterminate = true;
                 MainWindow.GetMainWindowReference().copydialogtext.Text = (string)Resources["MediaLocationMoveProgress"];
 
-                MoveFile(MainWindow.GetMainWindowReference().CurrentSessionSettings.GetSetting("MediaLocation"), copydialog.SelectedPath);
+                try
+                {
+                    MoveFile(MainWindow.GetMainWindowReference().CurrentSessionSettings.GetSetting("MediaLocation"), copydialog.SelectedPath);
+                }
+                catch (Exception)
+                {
+                    // Directory.Move can't cross drives or replace an MA folder; the media folder
+                    // stays where it was.
+                    MainWindow.GetMainWindowReference().copybackground.Visibility = Visibility.Hidden;
+                    MainWindow.GetMainWindowReference().copydialog.Visibility = Visibility.Hidden;
+                    MainWindow.GetMainWindowReference().Alert((string)Resources["MediaLocationMoveError"], 2);
+                }
             }
 
 
