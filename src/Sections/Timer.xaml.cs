@@ -101,13 +101,13 @@ namespace MA.Sections
                     presets.Add(new TimePresets() { Minutes = "30", Name = Resources["WeekMeetP14"] as string });
                     presets.Add(new TimePresets() { Minutes = "3", Name = Resources["WeekMeetP15"] as string });
                 }
-                // Each li whose text contains "min." becomes a preset. For "Talk (10 min.)" the
+                // Each li with a name before "min." becomes a preset. For "Talk (10 min.)" the
                 // character three before "min." is "1", not "(", so Minutes is "10" and Name is
                 // "Talk ". For "Talk (5 min.)" that character is "(", so Minutes is "5" and Name
                 // is "Talk".
                 foreach (HtmlAgilityPack.HtmlNode link in doc.DocumentNode.Descendants("li"))
                 {
-                    if (link.InnerText.Contains("min."))
+                    if (link.InnerText.IndexOf("min.") >= 4)
                     {
                         TimePresets Preset = new TimePresets();
                         if (link.InnerText.Substring(link.InnerText.IndexOf("min.") - 3, 1) == "(")
@@ -118,9 +118,8 @@ namespace MA.Sections
                         {
                             Preset.Minutes = link.InnerText.Substring(link.InnerText.IndexOf("min.") - 3, 1) + link.InnerText.Substring(link.InnerText.IndexOf("min.") - 2, 1);
                         }
-                        // Name is cut four characters before "min.". Text with fewer than three
-                        // characters before "min." makes Substring throw, and nothing here catches
-                        // it.
+                        // Name is cut four characters before "min.", so items with fewer than four
+                        // characters before it are left out above.
                         Preset.Name = link.InnerText.Substring(0, link.InnerText.IndexOf("min.") - 4);
                         presets.Add(Preset);
                     }
@@ -160,8 +159,8 @@ namespace MA.Sections
             TimerElapsedSeconds--;
             TimeSpan t = TimeSpan.FromSeconds(TimerElapsedSeconds);
             // Past zero the TimeSpan parts go negative. For -5 s this gives "00:-05", and the "-"
-            // test below detects overtime. Only Minutes is shown, so whole hours drop out.
-            string ElapsedTime = string.Format("{0:00}:{1:00}", t.Minutes, t.Seconds);
+            // test below detects overtime. Whole hours count as minutes, so 61 minutes show as 61.
+            string ElapsedTime = string.Format("{0:00}:{1:00}", (int)t.TotalMinutes, t.Seconds);
             // Send blocks the timer thread until the UI thread has applied the update.
             this.uiContext.Send(x =>
             {
@@ -241,7 +240,7 @@ namespace MA.Sections
                 TimerTotalSeconds = int.Parse(minutes) * 60;
                 //Update Label
                 TimeSpan t = TimeSpan.FromSeconds(TimerElapsedSeconds);
-                string ElapsedTime = string.Format("{0:00}:{1:00}", t.Minutes, t.Seconds);
+                string ElapsedTime = string.Format("{0:00}:{1:00}", (int)t.TotalMinutes, t.Seconds);
                 AssigmentTimerLabel.Content = ElapsedTime;
                 AssigmentTimerLabel2.Content = ElapsedTime;
                 //Send to API
@@ -299,7 +298,7 @@ namespace MA.Sections
             TimerTotalSeconds = (dec * 60) + 60 + seg;
             //Update Label
             TimeSpan t = TimeSpan.FromSeconds(TimerTotalSeconds);
-            string ElapsedTime = string.Format("{0:00}:{1:00}", t.Minutes, t.Seconds);
+            string ElapsedTime = string.Format("{0:00}:{1:00}", (int)t.TotalMinutes, t.Seconds);
             AssigmentTimerLabel.Content = ElapsedTime;
             AssigmentTimerLabel2.Content = ElapsedTime;
             //Send to API
@@ -320,8 +319,8 @@ namespace MA.Sections
                 TimerTotalSeconds = (dec * 60) - 60 + seg;
             }            
             //Update Label
-            TimeSpan t = TimeSpan.FromSeconds(TimerTotalSeconds);
-            string ElapsedTime = string.Format("{0:00}:{1:00}", t.Minutes, t.Seconds);
+            TimeSpan t = TimeSpan.FromSeconds(TimerElapsedSeconds);
+            string ElapsedTime = string.Format("{0:00}:{1:00}", (int)t.TotalMinutes, t.Seconds);
             AssigmentTimerLabel.Content = ElapsedTime;
             AssigmentTimerLabel2.Content = ElapsedTime;
             //Send to API
