@@ -48,6 +48,10 @@ namespace MA.Sections
         public UdpClient BehringerClient;
         string device_ip;
         bool BehringerConnected;
+        /// <summary>
+        /// The meter and connection-check timers of the open connection.
+        /// </summary>
+        List<System.Timers.Timer> ConnectionTimers = new List<System.Timers.Timer>();
         public Volume()
         {
             InitializeComponent();
@@ -66,6 +70,8 @@ namespace MA.Sections
             // The device link is opened before the channel strips are initialised, and the
             // protocol chosen here fixes which Send/Close branch every later call takes.
             currentprotocol = MainWindow.GetMainWindowReference().CurrentSessionSettings.GetSetting("VolProtocol");
+            // A new connection replaces the timers of an earlier one.
+            StopConnectionTimers();
             switch (currentprotocol)
             {
                 case "SymetrixJupiter":
@@ -136,6 +142,13 @@ namespace MA.Sections
                     BehringerClose();
                     break;
             }
+            StopConnectionTimers();
+        }
+        private void StopConnectionTimers()
+        {
+            foreach (System.Timers.Timer timer in ConnectionTimers)
+                timer.Dispose();
+            ConnectionTimers.Clear();
         }
         public void ChangeInFader(string channel, string value)
         {
@@ -220,6 +233,8 @@ namespace MA.Sections
             meter.Elapsed += new ElapsedEventHandler(SymetrixRequestMeters);
             meter.Interval = 5000;
             meter.Start();
+            ConnectionTimers.Add(conection);
+            ConnectionTimers.Add(meter);
 
         }
         private void SymetrixRequestMeters(object sender, EventArgs e)
@@ -237,6 +252,8 @@ namespace MA.Sections
         private void SymetrixClose()
         {
             udpclient.Close();
+            // A closed client can't connect again, so the next SymetrixConnect gets a new one.
+            udpclient = new UdpClient();
         }
 
         #endregion
@@ -280,15 +297,16 @@ namespace MA.Sections
             else { SymetrixSendString("CS " + Misc.Settings.GetChannelValue(channel, "MuteId") + " 20000"); }
         }
         /// <summary>
-        /// Any reply since the last tick hides the warning overlay. The flag is then cleared, so
-        /// the next 8 s tick hides it again only if another datagram arrives in the meantime.
+        /// Any reply since the last tick hides the warning overlay, and none shows it. The flag is
+        /// then cleared, so the next 8 s tick hides it again only if another datagram arrives in
+        /// the meantime.
         /// </summary>
         private void SymetrixCheckCon(object sender, EventArgs e)
         {
             if (SymetrixConnected == true)
                 uiContext.Send(x => { ConnectionError1.Visibility = Visibility.Hidden; }, null); 
             else
-                uiContext.Send(x => { }, null); 
+                uiContext.Send(x => { ConnectionError1.Visibility = Visibility.Visible; }, null); 
             SymetrixConnected = false;
         }
 
@@ -554,6 +572,8 @@ namespace MA.Sections
             connection.Elapsed += new ElapsedEventHandler(BehringerCheckCon);
             connection.Interval = 5000;
             connection.Start();
+            ConnectionTimers.Add(meter);
+            ConnectionTimers.Add(connection);
             // Socket setup runs on a pool task, so BehringerClient can still be null when the
             // first timer tick fires.
             new System.Threading.Tasks.Task(BehringerStartServer).Start();
@@ -561,11 +581,11 @@ namespace MA.Sections
         private void BehringerCheckCon(object sender, EventArgs e)
         {
             // Same pattern as the Symetrix check: a reply since the last tick hides the overlay,
-            // and the flag is then cleared.
+            // none shows it, and the flag is then cleared.
             if (BehringerConnected == true)
                 uiContext.Send(x => { ConnectionError1.Visibility = Visibility.Hidden; }, null);
             else
-                uiContext.Send(x => { }, null);
+                uiContext.Send(x => { ConnectionError1.Visibility = Visibility.Visible; }, null);
             BehringerConnected = false;
         }
 
@@ -683,6 +703,11 @@ namespace MA.Sections
             }
             catch (Exception e)
             {
+                // Without a client nothing can be sent or received, so the warning shows. A client
+                // of an earlier start that still holds the port keeps serving.
+                if (BehringerClient == null)
+                    uiContext.Send(x => { ConnectionError1.Visibility = Visibility.Visible; }, null);
+                return;
             }
 
             // One meter request is sent immediately, then snapshot 1 is loaded, before the receive
@@ -786,8 +811,8 @@ namespace MA.Sections
                 }, null);
             }
             catch (Exception ex) {
-                // The only place where the warning overlay is made visible: any failure to read or
-                // parse a reply shows it, and the next check tick with a good reply hides it.
+                // Any failure to read or parse a reply shows the warning overlay, and the next check
+                // tick with a good reply hides it.
                 uiContext.Send(x => {
                     ConnectionError1.Visibility = Visibility.Visible;
                 }, null);

@@ -93,6 +93,8 @@ namespace MA.Sections
                 {
                     MainWindow.GetMainWindowReference().CurrentSessionSettings.UpdateSetting("VolProtocol", device.Name);
                     DeviceDetails.Content = device.Details;
+                    // The Nexia mixer box shows for the Nexia alone.
+                    NexiaAdditional.Visibility = Visibility.Hidden;
 
                     // The setting is read back from what was just written, so this switch always
                     // follows the device chosen above.
