@@ -1,4 +1,3 @@
-using System.Reflection;
 using MA.Misc;
 using Xunit;
 

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
-using System.Windows;
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 using MA.Misc;
 

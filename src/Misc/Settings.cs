@@ -4,15 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
-using System.Windows.Threading;
 using System.Data.SQLite;
-using System.Windows;
 using System.Net.Security;
 using System.Net;
-using System.Threading;
-using System.Runtime.CompilerServices;
-using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace MA.Misc
 {

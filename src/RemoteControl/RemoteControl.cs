@@ -1,7 +1,4 @@
 using System;
-using System.Data;
-using System.Diagnostics;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;

@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Diagnostics;
-using System.Windows.Forms;
 using MA.Misc;
 using MA.Media;
 

@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Timers;
-using System.Windows.Threading;
-using Microsoft.Win32;
 using System.Threading;
-using MA.Misc;
 
 namespace MA.Sections
 {

@@ -2,7 +2,6 @@ using MA.Misc;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Globalization;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
