@@ -34,7 +34,7 @@ namespace MA
         private void Application_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
 
-            ErrorManager EM = new ErrorManager(2, e.Exception.StackTrace, e.Exception.Message);
+            new ErrorManager(2, e.Exception.StackTrace, e.Exception.Message);
             // Marking the exception handled keeps the program running after the error has been
             // logged.
             e.Handled = true;

@@ -25,8 +25,7 @@ namespace MA
 		public Misc.Settings CurrentSessionSettings = new Misc.Settings();
 		public Monitor.Timer TimerMonitor = new Monitor.Timer();
 		Windows.Shutdown CloseWindow = new Windows.Shutdown();
-		public RemoteControl.RemoteControl remote1;
-		bool BackgroundWasVisible = true;
+		public RemoteControl.RemoteControl RemoteControlServer;
         
         
 
@@ -70,9 +69,9 @@ namespace MA
 			}
 
 			TimerMonitor.Show();
-			remote1 = new RemoteControl.RemoteControl();
+			RemoteControlServer = new RemoteControl.RemoteControl();
 			// HTTPPort must hold an integer, or int.Parse throws and construction fails.
-			remote1.Start(int.Parse(ConfigurationManager.AppSettings["HTTPPort"]));
+			RemoteControlServer.Start(int.Parse(ConfigurationManager.AppSettings["HTTPPort"]));
 			this.WindowState = WindowState.Normal;
 			new Windows.Update();
 
@@ -172,15 +171,14 @@ namespace MA
 			//Delete old files
 			if (CurrentSessionSettings.GetSetting("AutoDeleteRecordings") == "True")
 			{
-				var itemsToKeep = Int32.Parse(CurrentSessionSettings.GetSetting("MonthsToDelete"));
+				var monthsToKeep = Int32.Parse(CurrentSessionSettings.GetSetting("MonthsToDelete"));
 				Directory.CreateDirectory(CurrentSessionSettings.GetSetting("MediaLocation") + "\\MA\\Recordings\\");
 				// This searches every subfolder, so recordings of all groups are pruned, not just
 				// the one signed in.
-				string[] files1 = Directory.GetFiles(CurrentSessionSettings.GetSetting("MediaLocation") + "\\MA\\Recordings\\", "*.*", SearchOption.AllDirectories);
-				var dtDate1 = DateTime.Now;
-				var dtDate2 = dtDate1.AddMonths(-itemsToKeep);
+				string[] recordings = Directory.GetFiles(CurrentSessionSettings.GetSetting("MediaLocation") + "\\MA\\Recordings\\", "*.*", SearchOption.AllDirectories);
+				var deleteBefore = DateTime.Now.AddMonths(-monthsToKeep);
 
-				foreach (var file in files1)
+				foreach (var file in recordings)
 				{
 					var fi = new FileInfo(file);
 					Regex rx = new Regex(@"\d{2}-\d{2}-\d{4}");
@@ -190,7 +188,7 @@ namespace MA
 						// Convert.ToDateTime reads the first dd-dd-dddd match using the current
 						// culture's order. Example: with MonthsToDelete 3, any file dated more
 						// than three months before now is deleted. Names without a match are kept.
-						if (DateTime.Compare(Convert.ToDateTime(match.ToString()), dtDate2) < 0)
+						if (DateTime.Compare(Convert.ToDateTime(match.ToString()), deleteBefore) < 0)
 						{
 							File.Delete(file);
 						}
@@ -203,7 +201,7 @@ namespace MA
 				&& (StageA.PTZContainer.Visibility != Visibility.Visible)
 			   )
 			{
-				this.Background.Visibility = Visibility.Hidden;
+				this.StageBackground.Visibility = Visibility.Hidden;
 				this.StageA.Ruller1.Visibility = Visibility.Hidden;
 				this.StageA.Ruller2.Visibility = Visibility.Hidden;
 				this.MenuVolumeBt.Visibility = Visibility.Hidden;
@@ -372,23 +370,23 @@ namespace MA
 			{
 				case 0:
 					this.infoalerttext.Text = text;
-					(this.FindResource("show1") as Storyboard).Begin((FrameworkElement)this.infobackground);
-					(this.FindResource("show1") as Storyboard).Begin((FrameworkElement)this.infoalert);
+					(this.FindResource("show1") as Storyboard).Begin(this.infobackground);
+					(this.FindResource("show1") as Storyboard).Begin(this.infoalert);
 					break;
 				case 1:
 					this.warningalerttext.Text = text;
-					(this.FindResource("show1") as Storyboard).Begin((FrameworkElement)this.warningbackground);
-					(this.FindResource("show1") as Storyboard).Begin((FrameworkElement)this.warningalert);
+					(this.FindResource("show1") as Storyboard).Begin(this.warningbackground);
+					(this.FindResource("show1") as Storyboard).Begin(this.warningalert);
 					break;
 				case 2:
 					this.erroralerttext.Text = text;
-					(this.FindResource("show1") as Storyboard).Begin((FrameworkElement)this.errorbackground);
-					(this.FindResource("show1") as Storyboard).Begin((FrameworkElement)this.erroralert);
+					(this.FindResource("show1") as Storyboard).Begin(this.errorbackground);
+					(this.FindResource("show1") as Storyboard).Begin(this.erroralert);
 					break;
 				default:
                     this.infoalerttext.Text = text;
-					(this.FindResource("show1") as Storyboard).Begin((FrameworkElement)this.infobackground);
-					(this.FindResource("show1") as Storyboard).Begin((FrameworkElement)this.infoalert);
+					(this.FindResource("show1") as Storyboard).Begin(this.infobackground);
+					(this.FindResource("show1") as Storyboard).Begin(this.infoalert);
                     break;
 			}
 		}
@@ -400,18 +398,18 @@ namespace MA
 		{
 			if (this.warningalert.Visibility == Visibility.Visible)
 			{
-				(this.FindResource("hide1") as Storyboard).Begin((FrameworkElement)this.warningbackground);
-				(this.FindResource("hide1") as Storyboard).Begin((FrameworkElement)this.warningalert);
+				(this.FindResource("hide1") as Storyboard).Begin(this.warningbackground);
+				(this.FindResource("hide1") as Storyboard).Begin(this.warningalert);
 			}
 			if (this.erroralert.Visibility == Visibility.Visible)
 			{
-				(this.FindResource("hide1") as Storyboard).Begin((FrameworkElement)this.errorbackground);
-				(this.FindResource("hide1") as Storyboard).Begin((FrameworkElement)this.erroralert);
+				(this.FindResource("hide1") as Storyboard).Begin(this.errorbackground);
+				(this.FindResource("hide1") as Storyboard).Begin(this.erroralert);
 			}
 			if (this.infoalert.Visibility == Visibility.Visible)
 			{
-				(this.FindResource("hide1") as Storyboard).Begin((FrameworkElement)this.infobackground);
-				(this.FindResource("hide1") as Storyboard).Begin((FrameworkElement)this.infoalert);
+				(this.FindResource("hide1") as Storyboard).Begin(this.infobackground);
+				(this.FindResource("hide1") as Storyboard).Begin(this.infoalert);
 			}
 		}
 
@@ -451,7 +449,7 @@ namespace MA
 						this.StageA.Visibility = Visibility.Hidden;
 						TopBar.Visibility = Visibility.Hidden;
 						TopBarLine.Visibility = Visibility.Hidden;
-						Background.Visibility = Visibility.Hidden;
+						StageBackground.Visibility = Visibility.Hidden;
 						MenuVolumeBt.IsEnabled = true;
 					}
 				}
@@ -507,7 +505,7 @@ namespace MA
 				this.TopBarTitle.Content = (string)this.Resources["NavVolumeButton"];
 				this.TopBar.Visibility = Visibility.Visible;
 				this.TopBarLine.Visibility = Visibility.Visible;
-				this.Background.Visibility = Visibility.Visible;
+				this.StageBackground.Visibility = Visibility.Visible;
 
 				this.StageA.Ruller1.Visibility = Visibility.Visible;
 				this.StageA.Ruller2.Visibility = Visibility.Visible;
