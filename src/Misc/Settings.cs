@@ -94,7 +94,7 @@ namespace MA.Misc
             // The callback returns true only when SslPolicyErrors is None, so certificates are
             // accepted exactly when the framework found no policy error. It is set process-wide
             // through ServicePointManager each time a Settings is built.
-            ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(AcceptAllCertifications);
+            ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
 
             // The database file sits in the folder of the running assembly, so that folder must be
             // writable for the first-run create and for every update.
@@ -203,13 +203,11 @@ namespace MA.Misc
 
                 }
 
-                    var vi = System.Diagnostics.FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
-
                 // The same command object is reused for every insert, so parameters are cleared
                 // after each parameterised statement. This keeps a later @value from being added
                 // twice.
                 Command.CommandText = "INSERT INTO General (Key, Value, Comment) VALUES ('SoftwareVersion', @value, 'Current version of the application')";
-                Command.Parameters.AddWithValue("@value", vi.FileVersion);
+                Command.Parameters.AddWithValue("@value", System.Diagnostics.FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion);
                 Command.ExecuteNonQuery();
                 Command.Parameters.Clear();
 
@@ -353,7 +351,7 @@ namespace MA.Misc
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Startup), AppName + ".lnk");
         }
 
-        public bool AcceptAllCertifications(object sender, X509Certificate certification, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        public bool ValidateServerCertificate(object sender, X509Certificate certification, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == SslPolicyErrors.None;
         }
@@ -563,15 +561,10 @@ namespace MA.Misc
             }
             else
             {
-                string tmpPassword = "";
-                if(password != "")
-                {
-                    tmpPassword = password;
-                }
                 // @name is still bound from the duplicate check above and is reused by the insert.
                 c.CommandText = "INSERT INTO Congregations (Name, Language, Password) VALUES (@name, @language, @password)";
                 c.Parameters.AddWithValue("@language", language);
-                c.Parameters.AddWithValue("@password", tmpPassword);
+                c.Parameters.AddWithValue("@password", password);
                 c.ExecuteNonQuery();
 
                 Connection.Close();
