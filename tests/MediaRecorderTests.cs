@@ -46,7 +46,7 @@ namespace MA.Tests
                 "[dshow @ 0000021a]     Alternative name \"@device_cm_{33D9A762}\\wave_{9E2F}\"",
                 "dummy: Immediate exit requested");
             MediaRecorder.AudioInputDevices.Clear();
-            MediaRecorder.AudioInputDevices2.Clear();
+            MediaRecorder.AudioInputDevicesSimple.Clear();
 
             Assert.Equal(new[] { "@device_cm_{33D9A762}\\wave_{4C1B}", "@device_cm_{33D9A762}\\wave_{9E2F}" }, MediaRecorder.GetAudioInputs());
             Assert.Equal(new[] { "Microphone (USB Audio)", "Line In (\"Mixer\")" }, MediaRecorder.GetAudioInputsSimple());

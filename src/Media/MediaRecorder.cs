@@ -22,7 +22,7 @@ namespace MA.Media
         /// <summary>
         /// Filled anew by each GetAudioInputsSimple call.
         /// </summary>
-        public static List<string> AudioInputDevices2 = new List<string>();
+        public static List<string> AudioInputDevicesSimple = new List<string>();
 
         /// <summary>
         /// Written by VideoCrossbarWindow and AudioCrossbarWindow from the pin number ffmpeg
@@ -158,7 +158,7 @@ namespace MA.Media
 
 
             bool find = false;
-            AudioInputDevices2.Clear();
+            AudioInputDevicesSimple.Clear();
             for (int i = 0; i < lines.Length; i++)
             {
                 // The inverse of the GetAudioInputs filter: any quoted line after the header that
@@ -166,7 +166,7 @@ namespace MA.Media
                 if (find && !(lines[i].Contains("Alternative name")) && !(lines[i].Contains("dummy")) && lines[i].Contains('"'))
                 {
                     Console.WriteLine(GetSubstringByString("\"", "\"", lines[i]));
-                    AudioInputDevices2.Add(GetSubstringByString("\"", "\"", lines[i]));
+                    AudioInputDevicesSimple.Add(GetSubstringByString("\"", "\"", lines[i]));
                 }
                 if (lines[i].Contains("DirectShow audio devices"))
                 {
@@ -177,7 +177,7 @@ namespace MA.Media
             process.WaitForExit();
             process.Close();
 
-            return AudioInputDevices2;
+            return AudioInputDevicesSimple;
         }
 
         /// <summary>
@@ -350,12 +350,12 @@ namespace MA.Media
                 if (lines[i].Contains("Video Decoder\" related output pin: " ))
                 {
                     int pos = lines[i].IndexOf("Video Decoder\" related output pin: ");
-                    string alo = lines[i][pos + 55].ToString() + lines[i][pos + 56].ToString();
-                    alo = alo.Replace(" ", string.Empty);
-                    SelectedPinVideo = int.Parse(alo);
+                    string pin = lines[i][pos + 55].ToString() + lines[i][pos + 56].ToString();
+                    pin = pin.Replace(" ", string.Empty);
+                    SelectedPinVideo = int.Parse(pin);
 
                     process.Close();
-                    MainWindow.GetMainWindowReference().Alert(alo, 0);
+                    MainWindow.GetMainWindowReference().Alert(pin, 0);
                     return 0;
                 }
 
@@ -364,9 +364,9 @@ namespace MA.Media
                     int pos = lines[i].IndexOf("Unable to get crossbar is routed to from pin ");
                     // The marker is 45 characters long, so this reads the single character right
                     // after it.
-                    string alo = lines[i][pos + 45].ToString() ;
-                    Console.WriteLine(alo);
-                    SelectedPinVideo = int.Parse(alo.Replace(" ", string.Empty));
+                    string pin = lines[i][pos + 45].ToString() ;
+                    Console.WriteLine(pin);
+                    SelectedPinVideo = int.Parse(pin.Replace(" ", string.Empty));
 
                     process.Close();
                     return 2;
@@ -438,9 +438,9 @@ namespace MA.Media
                 if (lines[i].Contains("Unable to get crossbar is routed to from pin"))
                 {
                     int pos = lines[i].IndexOf("Unable to get crossbar is routed to from pin ");
-                    string alo = lines[i][pos + 45].ToString();
-                    Console.WriteLine(alo);
-                    SelectedPinAudio = int.Parse(alo.Replace(" ", string.Empty));
+                    string pin = lines[i][pos + 45].ToString();
+                    Console.WriteLine(pin);
+                    SelectedPinAudio = int.Parse(pin.Replace(" ", string.Empty));
 
                     process.Close();
                     return 2;
@@ -495,7 +495,7 @@ namespace MA.Media
             {
                 // After an IOException the error is reported, but execution still falls through
                 // and recording starts.
-                ErrorManager em = new ErrorManager(1, ioe.StackTrace, ioe.Message);
+                new ErrorManager(1, ioe.StackTrace, ioe.Message);
             }
 
             string RecDirectory = "";
@@ -554,9 +554,8 @@ namespace MA.Media
             // Needed for the Exited event to be raised at all.
             process.EnableRaisingEvents = true;
 
-            // 2147483647 is int.MaxValue, the largest real-time input buffer that can be
-            // requested.
-            process.StartInfo.Arguments =  "-rtbufsize 2147483647 -vsync cfr -thread_queue_size 512 ";
+            // The largest real-time input buffer that can be requested.
+            process.StartInfo.Arguments =  "-rtbufsize " + int.MaxValue + " -vsync cfr -thread_queue_size 512 ";
             // FFREPORT makes ffmpeg also write its log to a report file, independent of the
             // redirected stderr.
             process.StartInfo.EnvironmentVariables["FFREPORT"] = "file=ffreport.log:level=32";

@@ -285,9 +285,9 @@ namespace MA.Sections
         private void audioinputselector_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             MainWindow.GetMainWindowReference().CurrentSessionSettings.UpdateSetting("RecAudioDevice", audioinputselector.SelectedValue.ToString());
-            // AudioInputDevices2 is indexed in parallel with AudioInputDevices. Both lists must
+            // AudioInputDevicesSimple is indexed in parallel with AudioInputDevices. Both lists must
             // have the same order and length, or this reads the wrong name or goes out of range.
-            SimpleName.Content = MediaRecorder.AudioInputDevices2[audioinputselector.SelectedIndex];
+            SimpleName.Content = MediaRecorder.AudioInputDevicesSimple[audioinputselector.SelectedIndex];
         }
 
         private void deletemonthsmore_Click(object sender, RoutedEventArgs e)
