@@ -22,7 +22,6 @@ namespace MA.Sections
         /// </summary>
         List<string> SelectedFiles = new List<string>(),ToDeleteUSB = new List<string>();        
         List<USBDevice> AvailableDisks = new List<USBDevice>();
-        Process ServerProcess = new Process();        
 
         public Recordings()
         {
@@ -36,8 +35,8 @@ namespace MA.Sections
         private ObservableCollection<BoolStringClass> CongregationRecordings { get; set; }
         private ObservableCollection<BoolStringClass> FilesOnUSB { get; set; }                 
         public bool ContinueTimer = true;
-        CancellationTokenSource ts = new CancellationTokenSource();
-        System.Timers.Timer ATimer;
+        CancellationTokenSource CopyCancellation = new CancellationTokenSource();
+        System.Timers.Timer DriveScanTimer;
 
         /// <summary>
         /// Performed everytime the section is loaded
@@ -47,12 +46,13 @@ namespace MA.Sections
             LoadRecordings();
 
             // System.Timers.Timer raises Elapsed on a thread-pool thread every 3 s. That is why
-            // ATimer_Elapsed wraps all of its work in uiContext.Send. One timer serves every call.
-            if (ATimer == null)
+            // DriveScanTimer_Elapsed wraps all of its work in uiContext.Send. One timer serves
+            // every call.
+            if (DriveScanTimer == null)
             {
-                ATimer = new System.Timers.Timer { Interval = 3000 };
-                ATimer.Elapsed += ATimer_Elapsed;
-                ATimer.Enabled = true;
+                DriveScanTimer = new System.Timers.Timer { Interval = 3000 };
+                DriveScanTimer.Elapsed += DriveScanTimer_Elapsed;
+                DriveScanTimer.Enabled = true;
             }
         }
 
@@ -285,12 +285,10 @@ namespace MA.Sections
             while (ContinueTimer)
             {
                 Thread.Sleep(1000);
-                // This local ts hides the CancellationTokenSource field of the same name inside
-                // the loop.
-                TimeSpan ts = sw.Elapsed;
+                TimeSpan elapsed = sw.Elapsed;
                 // Shows hours and minutes only, not seconds. For example, 1 h 5 min 40 s displays
                 // as "01:05".
-                string elapsedTime = String.Format("{0:00}:{1:00}", ts.Hours, ts.Minutes);
+                string elapsedTime = String.Format("{0:00}:{1:00}", elapsed.Hours, elapsed.Minutes);
 
                 // Post queues the update without waiting, so this loop never blocks on the UI
                 // thread.
@@ -372,7 +370,7 @@ namespace MA.Sections
         /// <summary>
         /// Updates USB list every established time
         /// </summary>
-        private void ATimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void DriveScanTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // The whole drive scan runs inside Send, so it executes on the UI thread while the
             // timer thread waits.
@@ -434,11 +432,11 @@ namespace MA.Sections
                 return;
             }
 
-            // Copydialogbutton_Click cancels ts and hides the copy dialog. The button is shared,
+            // Copydialogbutton_Click cancels the copy and hides its dialog. The button is shared,
             // so the handler is attached once, and each copy gets a token of its own.
             MainWindow.GetMainWindowReference().copydialogbutton.Click -= Copydialogbutton_Click;
             MainWindow.GetMainWindowReference().copydialogbutton.Click += Copydialogbutton_Click;
-            ts = new CancellationTokenSource();
+            CopyCancellation = new CancellationTokenSource();
 
             // Avaliable disks are in the same order as we find them in the list
             Task.Factory.StartNew(() => // Perform the copying in another thread
@@ -461,7 +459,7 @@ namespace MA.Sections
 
         private void Copydialogbutton_Click(object sender, RoutedEventArgs e)
         {
-            ts.Cancel();
+            CopyCancellation.Cancel();
             MainWindow.GetMainWindowReference().copybackground.Visibility = Visibility.Hidden;
             MainWindow.GetMainWindowReference().copydialog.Visibility = Visibility.Hidden;
         }
@@ -491,7 +489,7 @@ namespace MA.Sections
             // Each file is tried exactly once, because the inner loop always sets CopyItem to
             // false after one attempt. filesfinished counts attempts, whether they succeeded or
             // failed. Cancelling stops before the next file.
-            while (filesfinished < filestotal && !ts.IsCancellationRequested)
+            while (filesfinished < filestotal && !CopyCancellation.IsCancellationRequested)
             {
                 // Try to copy file
                 CopyItem = true;
@@ -510,7 +508,7 @@ namespace MA.Sections
                         uiContext.Send(x =>
                         {
                             MainWindow.GetMainWindowReference().Alert(string.Format((string)Resources["USBDeviceError3"],fileswitherror, DestinationPath), 2);
-                            ErrorManager error = new ErrorManager(1,err.StackTrace,err.Message);
+                            new ErrorManager(1,err.StackTrace,err.Message);
                         }, null);
                     }
                     CopyItem = false;
@@ -578,7 +576,7 @@ namespace MA.Sections
             CurrentDeviceList.ItemsSource = FilesOnUSB;
             ToDeleteUSB = new List<string>();
             CurrentUSBTitle.Content = AvailableDisks[USBAvailableDevices.SelectedIndex].Name;
-            // Showing FileManagerHolder switches ATimer_Elapsed into its compare-only mode.
+            // Showing FileManagerHolder switches DriveScanTimer_Elapsed into its compare-only mode.
             FileManagerHolder.Visibility = Visibility.Visible;
         }
 
