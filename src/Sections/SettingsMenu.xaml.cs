@@ -52,11 +52,11 @@ namespace MA.Sections
             audioinputselector.ItemsSource = MediaRecorder.AudioInputDevices;
 
             //Get available Ptz protocols
-            List<string> items1 = new List<string>();
-            items1.Add("RS485 Pelco D");
-            items1.Add("RS485 Pelco P");
-            items1.Add("HTTP Panasonic AW");
-            PtzProtocol.ItemsSource = items1;
+            List<string> ptzProtocols = new List<string>();
+            ptzProtocols.Add("RS485 Pelco D");
+            ptzProtocols.Add("RS485 Pelco P");
+            ptzProtocols.Add("HTTP Panasonic AW");
+            PtzProtocol.ItemsSource = ptzProtocols;
 
             //Get available Com Ports
             string[] ArrayComPortsNames = SerialPort.GetPortNames();
@@ -67,12 +67,12 @@ namespace MA.Sections
             PtzComBaudRate.ItemsSource = comBaudRates;
 
             //Get numbers from 0 to 99 for the Ids
-            List<string> items2 = new List<string>();
+            List<string> camIds = new List<string>();
             for (int i = 0; i < 100; i++)
             {
-                items2.Add(i.ToString());
+                camIds.Add(i.ToString());
             }
-            PtzCamId.ItemsSource = items2;
+            PtzCamId.ItemsSource = camIds;
 
             deletemonths.Text = MainWindow.GetMainWindowReference().CurrentSessionSettings.GetSetting("MonthsToDelete");
             // This parses with the invariant culture, so the stored value must be plain digits. A
@@ -110,13 +110,13 @@ namespace MA.Sections
                 audioinputselector.SelectedIndex = 0;
             }
 
-            List<string> items3 = new List<string>();
-            items3.Add("96k");
-            items3.Add("128k");
-            items3.Add("192k");
-            items3.Add("256k");
+            List<string> bitrates = new List<string>();
+            bitrates.Add("96k");
+            bitrates.Add("128k");
+            bitrates.Add("192k");
+            bitrates.Add("256k");
 
-            audiobitrate.ItemsSource = items3;
+            audiobitrate.ItemsSource = bitrates;
             audiobitrate.SelectedItem = MainWindow.GetMainWindowReference().CurrentSessionSettings.GetSetting("AudioSettingsBitrate");
 
             if (audiobitrate.SelectedIndex == -1) //If no setting is found, set to default first bitrate
@@ -393,11 +393,11 @@ namespace MA.Sections
             // Menus are kept from hiding while the modal folder dialog and the move are in
             // progress. The flag is set back once MoveFile returns or fails.
             MainWindow.GetMainWindowReference().AllowToHideMenus = false;
-            var copydialog = new System.Windows.Forms.FolderBrowserDialog();
-            copydialog.ShowDialog();
+            var folderDialog = new System.Windows.Forms.FolderBrowserDialog();
+            folderDialog.ShowDialog();
 
             // A cancelled dialog leaves SelectedPath empty, and nothing is moved.
-            if (!string.IsNullOrWhiteSpace(copydialog.SelectedPath))
+            if (!string.IsNullOrWhiteSpace(folderDialog.SelectedPath))
             {
                 MainWindow.GetMainWindowReference().copybackground.Visibility = Visibility.Visible;
                 MainWindow.GetMainWindowReference().copydialog.Visibility = Visibility.Visible;
@@ -409,7 +409,7 @@ namespace MA.Sections
 
                 try
                 {
-                    MoveFile(MainWindow.GetMainWindowReference().CurrentSessionSettings.GetSetting("MediaLocation"), copydialog.SelectedPath);
+                    MoveFile(MainWindow.GetMainWindowReference().CurrentSessionSettings.GetSetting("MediaLocation"), folderDialog.SelectedPath);
                 }
                 catch (Exception)
                 {
