@@ -139,8 +139,7 @@ namespace MA.Sections
         /// </summary>
         private void dispatcherTimer_Tick(Object sender, EventArgs e)
         {
-            var h1 = this.FindResource("hide1") as Storyboard;
-            h1.Begin(TimerPresetPreview);
+            (this.FindResource("hide1") as Storyboard).Begin(TimerPresetPreview);
             dispatcherTimer.Stop();
         }
         /// <summary>
@@ -216,7 +215,7 @@ namespace MA.Sections
             // preset is therefore written out by hand.
             if(item.Minutes == "60")
             {
-                ElapsedTime = string.Format("60:00"); 
+                ElapsedTime = "60:00";
             }
             AssigmentTimerLabel.Content = ElapsedTime;
             AssigmentTimerLabel2.Content = ElapsedTime;
@@ -288,10 +287,10 @@ namespace MA.Sections
         {
             // Reads the label by fixed positions, so it must hold exactly "MM:SS". "04:30" plus
             // one minute gives 330 s, which also becomes the new total.
-            int dec = int.Parse(AssigmentTimerLabel.Content.ToString()[0].ToString() + AssigmentTimerLabel.Content.ToString()[1].ToString());
-            int seg = int.Parse(AssigmentTimerLabel.Content.ToString()[3].ToString() + AssigmentTimerLabel.Content.ToString()[4].ToString());
-            TimerElapsedSeconds = (dec * 60) + 60 + seg;
-            TimerTotalSeconds = (dec * 60) + 60 + seg;
+            int minutes = int.Parse(AssigmentTimerLabel.Content.ToString()[0].ToString() + AssigmentTimerLabel.Content.ToString()[1].ToString());
+            int seconds = int.Parse(AssigmentTimerLabel.Content.ToString()[3].ToString() + AssigmentTimerLabel.Content.ToString()[4].ToString());
+            TimerElapsedSeconds = (minutes * 60) + 60 + seconds;
+            TimerTotalSeconds = (minutes * 60) + 60 + seconds;
             //Update Label
             TimeSpan t = TimeSpan.FromSeconds(TimerTotalSeconds);
             string ElapsedTime = string.Format("{0:00}:{1:00}", (int)t.TotalMinutes, t.Seconds);
@@ -306,13 +305,13 @@ namespace MA.Sections
 
         private void AssigmentTimerDecrementButton_Click(object sender, RoutedEventArgs e)
         {
-            int dec = int.Parse(AssigmentTimerLabel.Content.ToString()[0].ToString() + AssigmentTimerLabel.Content.ToString()[1].ToString());
-            int seg = int.Parse(AssigmentTimerLabel.Content.ToString()[3].ToString() + AssigmentTimerLabel.Content.ToString()[4].ToString());
+            int minutes = int.Parse(AssigmentTimerLabel.Content.ToString()[0].ToString() + AssigmentTimerLabel.Content.ToString()[1].ToString());
+            int seconds = int.Parse(AssigmentTimerLabel.Content.ToString()[3].ToString() + AssigmentTimerLabel.Content.ToString()[4].ToString());
             // At "00:ss" nothing changes. From "04:30" the result is 210 s.
-            if (dec != 0)
+            if (minutes != 0)
             {
-                TimerElapsedSeconds = (dec * 60) - 60 + seg;
-                TimerTotalSeconds = (dec * 60) - 60 + seg;
+                TimerElapsedSeconds = (minutes * 60) - 60 + seconds;
+                TimerTotalSeconds = (minutes * 60) - 60 + seconds;
             }            
             //Update Label
             TimeSpan t = TimeSpan.FromSeconds(TimerElapsedSeconds);
@@ -341,8 +340,7 @@ namespace MA.Sections
                 // not flicker it.
                 if (TimerPresetPreview.Visibility == Visibility.Hidden)
                 {
-                    var s1 = this.FindResource("show1") as Storyboard;
-                    s1.Begin(TimerPresetPreview);
+                    (this.FindResource("show1") as Storyboard).Begin(TimerPresetPreview);
                 }
             }
         }
@@ -357,8 +355,7 @@ namespace MA.Sections
             dispatcherTimer.Start();
             if (TimerPresetPreview.Visibility == Visibility.Hidden)
             {
-                var s1 = this.FindResource("show1") as Storyboard;
-                s1.Begin(TimerPresetPreview);
+                (this.FindResource("show1") as Storyboard).Begin(TimerPresetPreview);
             }
         }
         /// <summary>

@@ -45,8 +45,7 @@ namespace MA.Sections
 
         private void MuteOnBt_Click(object sender, RoutedEventArgs e)
         {
-            var s1 = this.FindResource("show1") as Storyboard;
-            s1.Begin(MuteOffBt);
+            (this.FindResource("show1") as Storyboard).Begin(MuteOffBt);
             // The unmute is sent as the top button starts fading back in.
             Volume.GetVolumeReference().ChangeOutMute(ChannelId, false);
         }
@@ -54,8 +53,7 @@ namespace MA.Sections
         private void MuteOffBt_Click(object sender, RoutedEventArgs e)
         {
             Volume.GetVolumeReference().ChangeOutMute(ChannelId, true);
-            var s1 = this.FindResource("hide1") as Storyboard;
-            s1.Begin(MuteOffBt);
+            (this.FindResource("hide1") as Storyboard).Begin(MuteOffBt);
         }
     }
 }
