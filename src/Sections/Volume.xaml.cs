@@ -39,7 +39,7 @@ namespace MA.Sections
         bool SymetrixConnected;
         byte[] receivedb;
         string received;
-        int vol;
+        int meterIndex;
         Socket BiampSocket;
         List<double> Vum = new List<double>();
         IPEndPoint epBehringer;
@@ -328,11 +328,11 @@ namespace MA.Sections
                 // first occurrence in the datagram.
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in01", "MeterId")))
                 {
-                    vol = received.IndexOf("#0" + Misc.Settings.GetChannelValue("in01", "MeterId"));
+                    meterIndex = received.IndexOf("#0" + Misc.Settings.GetChannelValue("in01", "MeterId"));
                     // The level is the five characters at offsets 7 to 11 from the start of the
                     // match. If the datagram ends before that, the indexing throws into the outer
                     // catch, and the remaining channels in this datagram are skipped.
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x => {
                         // Non-numeric level text makes int.Parse throw; the inner catch leaves the
                         // meter at its previous value, and Maximum is still set to 65535 for this
@@ -343,8 +343,8 @@ namespace MA.Sections
                 }
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in02", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in02", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in02", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x => {
                         try { ChIn02.meter.Value = int.Parse(level); }
                         catch (Exception e) {  };
@@ -352,8 +352,8 @@ namespace MA.Sections
                 }
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in03", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in03", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in03", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x => {
                         try { ChIn03.meter.Value = int.Parse(level); }
                         catch (Exception e) { } ;
@@ -361,8 +361,8 @@ namespace MA.Sections
                 }                
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in04", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in04", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in04", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x => {
                         try { ChIn04.meter.Value = int.Parse(level); }
                         catch (Exception e) { } ;
@@ -370,8 +370,8 @@ namespace MA.Sections
                 }
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in05", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in05", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in05", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x => {
                         try { ChIn05.meter.Value = int.Parse(level); }
                         catch (Exception e) { } ;
@@ -379,8 +379,8 @@ namespace MA.Sections
                 }
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in06", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in06", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in06", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x => {
                         try { ChIn06.meter.Value = int.Parse(level); }
                         catch (Exception e) { } ;
@@ -388,8 +388,8 @@ namespace MA.Sections
                 }
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in07", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in07", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in07", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x => {
                         try { ChIn07.meter.Value = int.Parse(level); }
                         catch (Exception e) { } ;
@@ -397,8 +397,8 @@ namespace MA.Sections
                 }
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in08", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in08", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in08", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x => {
                         try { ChIn08.meter.Value = int.Parse(level); }
                         catch (Exception e) { }
@@ -406,8 +406,8 @@ namespace MA.Sections
                 }
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in09", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in09", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in09", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x => {
                         try { ChIn09.meter.Value = int.Parse(level); }
                         catch (Exception e) { }
@@ -415,8 +415,8 @@ namespace MA.Sections
                 }
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in10", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in10", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in10", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x =>
                     {
                         try { ChIn10.meter.Value = int.Parse(level); }
@@ -426,8 +426,8 @@ namespace MA.Sections
                 }
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in11", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in11", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in11", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x =>
                     {
                         try { ChIn11.meter.Value = int.Parse(level); }
@@ -437,8 +437,8 @@ namespace MA.Sections
                 }
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in12", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in12", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in12", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x =>
                     {
                         try { ChIn12.meter.Value = int.Parse(level); }
@@ -448,8 +448,8 @@ namespace MA.Sections
                 }
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in13", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in13", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in13", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x =>
                     {
                         try { ChIn13.meter.Value = int.Parse(level); }
@@ -459,8 +459,8 @@ namespace MA.Sections
                 }
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in14", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in14", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in14", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x =>
                     {
                         try { ChIn14.meter.Value = int.Parse(level); }
@@ -470,8 +470,8 @@ namespace MA.Sections
                 }
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in15", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in15", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in15", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x =>
                     {
                         try { ChIn15.meter.Value = int.Parse(level); }
@@ -481,8 +481,8 @@ namespace MA.Sections
                 }                
                 if (received.Contains("#0" + Misc.Settings.GetChannelValue("in16", "MeterId")))
                 {
-                    vol = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in16", "MeterId")));
-                    var level = received[vol + 7].ToString() + received[vol + 8] + received[vol + 9] + received[vol + 10] + received[vol + 11];
+                    meterIndex = (received.IndexOf("#0" + Misc.Settings.GetChannelValue("in16", "MeterId")));
+                    var level = received[meterIndex + 7].ToString() + received[meterIndex + 8] + received[meterIndex + 9] + received[meterIndex + 10] + received[meterIndex + 11];
                     uiContext.Send(x =>
                     {
                         try { ChIn16.meter.Value = int.Parse(level); }
@@ -590,8 +590,8 @@ namespace MA.Sections
         private void BehringerRequestMeters(object sender, EventArgs e)
         {
             // Asks the mixer for the "/meters/2" meter blob; replies arrive in BehringerReceive.
-            var datas = new OscMessage("/meters", "/meters/2");
-            var sendbytes = datas.GetBytes();
+            var message = new OscMessage("/meters", "/meters/2");
+            var sendbytes = message.GetBytes();
             try
             {
                 BehringerClient.Send(sendbytes, sendbytes.Length);
@@ -649,8 +649,8 @@ namespace MA.Sections
                 x = (x + 30) / 40;
             }
 
-            var datas = new OscMessage("/ch/" + channel + "/mix/fader",x);
-            var sendbytes = datas.GetBytes();
+            var message = new OscMessage("/ch/" + channel + "/mix/fader",x);
+            var sendbytes = message.GetBytes();
             BehringerClient.Send(sendbytes, sendbytes.Length);
         }
         private void BehringerSendInputMute(string channel, int state)
@@ -664,14 +664,14 @@ namespace MA.Sections
                 state = 0;
             else
                 state = 1;
-            var datas = new OscMessage("/ch/" + channel + "/mix/on", state);
-            var sendbytes = datas.GetBytes();
+            var message = new OscMessage("/ch/" + channel + "/mix/on", state);
+            var sendbytes = message.GetBytes();
             BehringerClient.Send(sendbytes, sendbytes.Length);
         }
-        private void BehringerRecallScreenshot(int number)
+        private void BehringerRecallSnapshot(int number)
         {
-            var datas = new OscMessage("/-snap/load", number);
-            var sendbytes = datas.GetBytes();
+            var message = new OscMessage("/-snap/load", number);
+            var sendbytes = message.GetBytes();
             BehringerClient.Send(sendbytes, sendbytes.Length);
         }
         private void BehringerSendOutputMute(string channel, int state)
@@ -685,8 +685,8 @@ namespace MA.Sections
                 state = 0;
             else
                 state = 1;
-            var datas = new OscMessage("/bus/" + channel + "/mix/on", state);
-            var sendbytes = datas.GetBytes();
+            var message = new OscMessage("/bus/" + channel + "/mix/on", state);
+            var sendbytes = message.GetBytes();
             BehringerClient.Send(sendbytes, sendbytes.Length);
         }
         private void BehringerStartServer()
@@ -710,11 +710,11 @@ namespace MA.Sections
 
             // One meter request is sent immediately, then snapshot 1 is loaded, before the receive
             // loop starts.
-            var datas = new OscMessage("/meters", "/meters/2");
-            var sendbytes = datas.GetBytes();
+            var message = new OscMessage("/meters", "/meters/2");
+            var sendbytes = message.GetBytes();
             BehringerClient.Send(sendbytes, sendbytes.Length);
-            datas = new OscMessage("/-snap/load", 1);
-            sendbytes = datas.GetBytes();
+            message = new OscMessage("/-snap/load", 1);
+            sendbytes = message.GetBytes();
             BehringerClient.Send(sendbytes, sendbytes.Length);
 
             try { BehringerClient.BeginReceive(new AsyncCallback(BehringerReceive), null); }
@@ -730,23 +730,23 @@ namespace MA.Sections
             {
                 // The first OSC argument is taken as the raw meter blob; a packet of any other
                 // shape throws into the catch, which shows the connection warning.
-                var buf = (byte[])((OscMessage)SharpOSC.OscPacket.GetPacket(BehringerClient.EndReceive(res, ref epBehringer))).Arguments[0];
-                var array = BitConverter.ToString(buf).Replace("-", string.Empty);
+                var blob = (byte[])((OscMessage)SharpOSC.OscPacket.GetPacket(BehringerClient.EndReceive(res, ref epBehringer))).Arguments[0];
+                var hex = BitConverter.ToString(blob).Replace("-", string.Empty);
                 // Reads 16-bit little-endian values by swapping each byte pair in the hex string.
                 // Bytes 00 B0 give "00B0", reordered to "B000" = 45056; 45056 / 256 = 176 in
                 // integer division, and 176 - 160 = 16. An odd byte count makes Substring throw on
                 // the last pair.
-                for (int i = 0; i < array.Length; i += 4)
+                for (int i = 0; i < hex.Length; i += 4)
                 {
-                    var resultado = array.Substring(i, 4);
-                    var septa = resultado.Substring(0, 2);
-                    var val = resultado.Substring(2, 2) + septa;
-                    var trinta = int.Parse(val, System.Globalization.NumberStyles.HexNumber);
+                    var pair = hex.Substring(i, 4);
+                    var lowByte = pair.Substring(0, 2);
+                    var swapped = pair.Substring(2, 2) + lowByte;
+                    var raw = int.Parse(swapped, System.Globalization.NumberStyles.HexNumber);
                     // A raw zero is replaced with 65480, which gives 65480 / 256 = 255 and then
                     // 255 - 160 = 95, instead of the -160 that zero would produce.
-                    if (trinta == 0)
-                        trinta = 65480;
-                    Vum.Add(trinta / 256 - 160);
+                    if (raw == 0)
+                        raw = 65480;
+                    Vum.Add(raw / 256 - 160);
                 }
                 uiContext.Send(x =>
                 {
