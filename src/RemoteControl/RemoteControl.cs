@@ -151,8 +151,7 @@ namespace MA.RemoteControl
                         p.writeSuccess("text/html");
                         RemoteControl.uiContext.Send(x =>
                         {
-                            var test = MainWindow.GetMainWindowReference().TimerMonitor.clock.Content.ToString();
-                            p.outputStream.WriteLine(test);
+                            p.outputStream.WriteLine(MainWindow.GetMainWindowReference().TimerMonitor.clock.Content.ToString());
                         }, null);
                         isWebFileRequest = true;
                     }
