@@ -206,17 +206,17 @@ namespace MA
 				this.StageA.Ruller2.Visibility = Visibility.Hidden;
 				this.MenuVolumeBt.Visibility = Visibility.Hidden;
 				this.MenuJWBt.Visibility = Visibility.Hidden;
-				var margin1 = this.StageA.viewbox1.Margin;
-				margin1.Top = double.Parse(ConfigurationManager.AppSettings["WidgetTopMargin1"]);
-				margin1.Left = 300;
-				margin1.Right = 1040;
-				this.StageA.viewbox1.Margin = margin1;
+				var timerMargin = this.StageA.TimerViewbox.Margin;
+				timerMargin.Top = double.Parse(ConfigurationManager.AppSettings["WidgetTopMargin1"]);
+				timerMargin.Left = 300;
+				timerMargin.Right = 1040;
+				this.StageA.TimerViewbox.Margin = timerMargin;
 
-				var margin2 = this.StageA.viewbox2.Margin;
-				margin2.Top = double.Parse(ConfigurationManager.AppSettings["WidgetTopMargin2"]);
-				margin2.Left = 850;
-				margin2.Right = 405;
-				this.StageA.viewbox2.Margin = margin2;
+				var recordingsMargin = this.StageA.RecordingsViewbox.Margin;
+				recordingsMargin.Top = double.Parse(ConfigurationManager.AppSettings["WidgetTopMargin2"]);
+				recordingsMargin.Left = 850;
+				recordingsMargin.Right = 405;
+				this.StageA.RecordingsViewbox.Margin = recordingsMargin;
 
 				this.stageviewbox.VerticalAlignment = VerticalAlignment.Top;
 			}
